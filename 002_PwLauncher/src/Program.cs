@@ -35,6 +35,7 @@ namespace PwLauncher
                 NativeMethods.SetProcessDPIAware();
 
             _log.Info($"Launcher started, version {Application.ProductVersion}, profile {StartupConfig.CurrentProfile}");
+            ShowDebugMessages();
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);

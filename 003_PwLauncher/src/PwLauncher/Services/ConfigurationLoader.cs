@@ -96,7 +96,9 @@ namespace PwLauncher.Services
 
                 return config;
 
-            });
+                // The launcher blocks its main thread, which holds the Windows Forms
+                // synchronization context, until this finishes: the result must not go back to it.
+            }).ConfigureAwait(false);
         }
     }
 }

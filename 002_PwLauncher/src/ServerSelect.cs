@@ -164,20 +164,17 @@ namespace PwLauncher
         }
 
         /// <summary>
-        /// Sends one ping to the host part of "host:port"; the result is stored through the
-        /// PingCompleted handler.
+        /// Sends one ping to the host part of "host:port" and stores the reply's round-trip time
+        /// before the returned task ends; PingCompleted may be raised only after that.
         /// </summary>
-        private Task Ping(BattleServer srv)
+        private async Task Ping(BattleServer srv)
         {
             Ping ping = new Ping();
-            ping.PingCompleted += (x, y) =>
+            PingReply reply = await ping.SendPingAsync(srv.Host.Split(':')[0]);
+            if (reply != null)
             {
-                if (y.Reply != null)
-                {
-                    _servers[srv.Name].Pings.Add(y.Reply.RoundtripTime);
-                }
-            };
-            return ping.SendPingAsync(srv.Host.Split(':')[0]); ;
+                _servers[srv.Name].Pings.Add(reply.RoundtripTime);
+            }
         }
 
         private void StartButton_Click(object sender, EventArgs e)
@@ -235,10 +232,10 @@ namespace PwLauncher
 
                 // First throws if no line contains login_address.
                 string login_addr = gamecfg.First(x => x.Contains("login_address"));
+                int loginAddressIndex = Array.IndexOf(gamecfg, login_addr);
                 login_addr = "login_address " + _servers.ElementAt(serverList.SelectedIndex).Value.Host;
-                // The new line always goes to index 8, whatever line First found; the file needs
-                // at least nine lines.
-                gamecfg[8] = login_addr;
+                // The new line replaces the one that First found.
+                gamecfg[loginAddressIndex] = login_addr;
                 File.WriteAllLines(gameCfgPath, gamecfg);
             }
             else

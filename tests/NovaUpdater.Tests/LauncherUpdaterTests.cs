@@ -46,8 +46,8 @@ namespace NovaUpdater.Tests
             var progress = new ConcurrentQueue<int>();
             updater.DownloadProgress += percent => progress.Enqueue(percent);
 
-            // The working directory holds no launcher to start, so the job ends at the start.
-            Assert.Throws<LauncherStartingException>(() => updater.UpdateAndStartLauncher());
+            // The launcher is started from the updater's folder, not from the working directory.
+            updater.UpdateAndStartLauncher();
 
             Assert.Equal(File.ReadAllBytes(VersionedFile), File.ReadAllBytes(LauncherPath));
             Assert.True(SpinWait.SpinUntil(() => progress.Contains(100), 5000));
@@ -58,7 +58,7 @@ namespace NovaUpdater.Tests
         {
             _mirror.Add("/launcher.version.json", LocalVersionJson());
 
-            Assert.Throws<LauncherStartingException>(() => new LauncherUpdater().UpdateAndStartLauncher());
+            new LauncherUpdater().UpdateAndStartLauncher();
 
             Assert.Contains("/launcher.version.json", _mirror.Requests);
             Assert.DoesNotContain("/launcher/PwLegendsLauncher.exe", _mirror.Requests);

@@ -126,8 +126,8 @@ namespace NovaUpdater.Services {
 
         internal void StartLauncher() {
             var startInfo = new Process();
-            startInfo.StartInfo.WorkingDirectory = @".\";
-            startInfo.StartInfo.FileName = LAUNCHER_EXE_NAME;
+            startInfo.StartInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            startInfo.StartInfo.FileName = LAUNCHER_FILE_PATH;
             startInfo.StartInfo.Arguments += @" -byUpdater";
             _log.Debug(@"Starting launcher process:");
             _log.Debug(@"Working directory: " + startInfo.StartInfo.WorkingDirectory);

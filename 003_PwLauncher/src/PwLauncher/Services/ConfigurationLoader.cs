@@ -88,10 +88,11 @@ namespace PwLauncher.Services
                 }
 
                 // Reached when no mirror returned a configuration. The error rethrown is an error
-                // recorded by one of the failed requests.
+                // recorded by one of the failed requests, or a NetworkException when the list named
+                // no mirror.
                 if (config == null)
                 {
-                    throw ex;
+                    throw ex ?? new NetworkException("No update server to ask");
                 }
 
                 return config;

@@ -106,12 +106,10 @@ namespace PwLauncher
             {
                 try
                 {
-                    // Blocks on .Result, so the form thread waits for the HTTP reply before
-                    // anything below runs.
-                    HttpResponseMessage resp = c.PostAsync(serverUrl, str).Result;
+                    HttpResponseMessage resp = await c.PostAsync(serverUrl, str);
                     if (resp.IsSuccessStatusCode)
                     {
-                        Resp response = JsonConvert.DeserializeObject<Resp>(resp.Content.ReadAsStringAsync().Result);
+                        Resp response = JsonConvert.DeserializeObject<Resp>(await resp.Content.ReadAsStringAsync());
                         // A reply with a missing data or server part throws here and is logged by
                         // the catch below.
                         _servers = response.Data.Server.BattleServers.ToDictionary(x => x.Name, x => x);
@@ -169,11 +167,13 @@ namespace PwLauncher
         /// </summary>
         private async Task Ping(BattleServer srv)
         {
-            Ping ping = new Ping();
-            PingReply reply = await ping.SendPingAsync(srv.Host.Split(':')[0]);
-            if (reply != null)
+            using (Ping ping = new Ping())
             {
-                _servers[srv.Name].Pings.Add(reply.RoundtripTime);
+                PingReply reply = await ping.SendPingAsync(srv.Host.Split(':')[0]);
+                if (reply != null)
+                {
+                    _servers[srv.Name].Pings.Add(reply.RoundtripTime);
+                }
             }
         }
 
@@ -185,7 +185,8 @@ namespace PwLauncher
                 _log.Info("Battle client process not found");
                 if (serverList.SelectedIndex >= 0)
                 {
-                    ChangeServer();
+                    if (!ChangeServer())
+                        return;
                     string fileName = ".\\PW_Game.exe";
                     Process p = new Process
                     {
@@ -203,6 +204,7 @@ namespace PwLauncher
                     p.StartInfo.Arguments += "\"" + playerName + " \"";
                     _log.Info("Starting battle client");
                     p.Start();
+                    p.Dispose();
                 }
                 else
                 {
@@ -219,9 +221,9 @@ namespace PwLauncher
 
         /// <summary>
         /// Rewrites the login_address line of game.cfg with the selected server's host before the
-        /// client starts.
+        /// client starts; false when game.cfg is missing, and the client is then not started.
         /// </summary>
-        private void ChangeServer()
+        private bool ChangeServer()
         {
             _log.Info("Changing server address in battle client configuration file");
 
@@ -237,11 +239,13 @@ namespace PwLauncher
                 // The new line replaces the one that First found.
                 gamecfg[loginAddressIndex] = login_addr;
                 File.WriteAllLines(gameCfgPath, gamecfg);
+                return true;
             }
             else
             {
                 _log.Error("Battle client configuration file not found");
                 UiUtils.ShowErrorMessage("Ошибка", "Не удалось найти конфигурационный файл боевого клиента. Возможно, клиент поврежден. Запустите проверку целостности файлов клиента.");
+                return false;
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using PwLauncher.Validators;
 using Xunit;
 
@@ -40,6 +41,9 @@ namespace PwLauncher.Tests
                     using (var serverSelect = new ServerSelect("Player\"WithALongName", site.Url))
                     {
                         serverSelect.Show();
+                        // The list arrives while the form's messages are handled.
+                        var serverList = (ComboBox)serverSelect.Controls["serverList"];
+                        Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return serverList.Items.Count > 0; }, 10000));
                         serverSelect.AcceptButton.PerformClick();
                     }
 

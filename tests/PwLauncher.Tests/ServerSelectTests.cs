@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -36,14 +37,20 @@ namespace PwLauncher.Tests
                 File.Copy(client, "PW_Game.exe");
                 File.WriteAllLines("PvP/Profiles/game.cfg", new[] { "width 800", "login_address old.invalid:1", "height 600" });
 
+                SynchronizationContext previous = SynchronizationContext.Current;
+                var mainThread = new MainThreadContext();
                 try
                 {
                     using (var serverSelect = new ServerSelect("Player\"WithALongName", site.Url))
                     {
+                        // Mono posts every Windows Forms context to the thread that first made one,
+                        // which may be another test's; the launcher makes them all on its main
+                        // thread. Each new control installs such a context, so this one follows.
+                        SynchronizationContext.SetSynchronizationContext(mainThread);
                         serverSelect.Show();
                         // The list arrives while the form's messages are handled.
                         var serverList = (ComboBox)serverSelect.Controls["serverList"];
-                        Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return serverList.Items.Count > 0; }, 10000));
+                        Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); mainThread.Run(); return serverList.Items.Count > 0; }, 10000));
                         serverSelect.AcceptButton.PerformClick();
                     }
 
@@ -53,9 +60,24 @@ namespace PwLauncher.Tests
                 }
                 finally
                 {
+                    SynchronizationContext.SetSynchronizationContext(previous);
                     foreach (Process game in Process.GetProcessesByName("PW_Game"))
                         game.Kill();
                 }
+            }
+        }
+
+        /// <summary>Runs what the awaits post on the thread that calls Run.</summary>
+        private class MainThreadContext : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> _posts = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
+
+            public override void Post(SendOrPostCallback d, object state) => _posts.Enqueue(Tuple.Create(d, state));
+
+            public void Run()
+            {
+                while (_posts.TryDequeue(out var post))
+                    post.Item1(post.Item2);
             }
         }
     }

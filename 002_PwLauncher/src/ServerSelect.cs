@@ -34,20 +34,20 @@ namespace PwLauncher
         /// Current ping run; CheckPings starts a new one only when this is null or finished, so
         /// repeated clicks do not overlap.
         /// </summary>
-        private Task ping;
+        private Task _pingTask;
 
         /// <summary>
         /// Shape of the GraphQL reply: data.server.battleServers[] with name and host.
         /// </summary>
         private class Resp
         {
-            public D Data { get; set; }
+            public ResponseData Data { get; set; }
 
-            public class D
+            public class ResponseData
             {
-                public H Server { get; set; }
+                public ServerData Server { get; set; }
 
-                public class H
+                public class ServerData
                 {
                     public List<BattleServer> BattleServers { get; set; }
                 }
@@ -78,9 +78,9 @@ namespace PwLauncher
         {
             _log.Info("Checking pings for battle servers");
 
-            if (ping == null || ping.IsCompleted)
+            if (_pingTask == null || _pingTask.IsCompleted)
             {
-                ping = CheckPingsTask();
+                _pingTask = CheckPingsTask();
             }
         }
 
@@ -92,7 +92,7 @@ namespace PwLauncher
         {
             _log.Info("Getting battle server list");
 
-            var obj = new
+            var request = new
             {
                 query = "query {\r\n  server {\r\n    battleServers{\r\n" +
                 "name,\r\n" +
@@ -100,13 +100,13 @@ namespace PwLauncher
                 "        }\r\n  }\r\n}"
             };
             string serverUrl = _siteUrl + "/graphql";
-            StringContent str = new StringContent(JsonConvert.SerializeObject(obj), System.Text.Encoding.UTF8, "application/json");
+            StringContent content = new StringContent(JsonConvert.SerializeObject(request), System.Text.Encoding.UTF8, "application/json");
 
-            using (HttpClient c = new HttpClient())
+            using (HttpClient client = new HttpClient())
             {
                 try
                 {
-                    HttpResponseMessage resp = await c.PostAsync(serverUrl, str);
+                    HttpResponseMessage resp = await client.PostAsync(serverUrl, content);
                     if (resp.IsSuccessStatusCode)
                     {
                         Resp response = JsonConvert.DeserializeObject<Resp>(await resp.Content.ReadAsStringAsync());
@@ -138,24 +138,24 @@ namespace PwLauncher
                 foreach (var item in _servers)
                 {
 
-                    List<Task> lt = new List<Task>();
+                    List<Task> pingTasks = new List<Task>();
                     for (int i = 0; i < 4; i++)
                     {
-                        lt.Add(Ping(item.Value));
+                        pingTasks.Add(Ping(item.Value));
                     }
-                    await Task.WhenAll(lt);
+                    await Task.WhenAll(pingTasks);
 
                     // Example: replies of 10, 12, 11 and 13 ms give "11.5"; with no replies the
                     // entry shows "-".
-                    var m = item.Value.Pings.Count > 0 ? Math.Round(item.Value.Pings.Average(), 2).ToString() : "-";
-                    var srvName = item.Key + " (" + m + " ms)";
+                    var averagePing = item.Value.Pings.Count > 0 ? Math.Round(item.Value.Pings.Average(), 2).ToString() : "-";
+                    var srvName = item.Key + " (" + averagePing + " ms)";
                     // The lookup uses the bare name, so it finds the entry only before it gets its
                     // ping suffix; on a second run the suffixed items were cleared and re-added
                     // above.
-                    var ind = serverList.Items.IndexOf(item.Key);
-                    if (ind >= 0)
+                    var index = serverList.Items.IndexOf(item.Key);
+                    if (index >= 0)
                     {
-                        serverList.Items[ind] = srvName;
+                        serverList.Items[index] = srvName;
                     }
                 }
             }
@@ -187,13 +187,12 @@ namespace PwLauncher
                 {
                     if (!ChangeServer())
                         return;
-                    string fileName = ".\\PW_Game.exe";
                     Process p = new Process
                     {
                         StartInfo =
                         {
                             WorkingDirectory = ".\\PvP\\Bin",
-                            FileName = fileName
+                            FileName = ".\\PW_Game.exe"
                         }
                     };
                     p.StartInfo.Arguments += " -dev_login ";
@@ -233,11 +232,11 @@ namespace PwLauncher
                 string[] gamecfg = File.ReadAllLines(gameCfgPath);
 
                 // First throws if no line contains login_address.
-                string login_addr = gamecfg.First(x => x.Contains("login_address"));
-                int loginAddressIndex = Array.IndexOf(gamecfg, login_addr);
-                login_addr = "login_address " + _servers.ElementAt(serverList.SelectedIndex).Value.Host;
+                string loginAddress = gamecfg.First(x => x.Contains("login_address"));
+                int loginAddressIndex = Array.IndexOf(gamecfg, loginAddress);
+                loginAddress = "login_address " + _servers.ElementAt(serverList.SelectedIndex).Value.Host;
                 // The new line replaces the one that First found.
-                gamecfg[loginAddressIndex] = login_addr;
+                gamecfg[loginAddressIndex] = loginAddress;
                 File.WriteAllLines(gameCfgPath, gamecfg);
                 return true;
             }
@@ -274,14 +273,14 @@ namespace PwLauncher
         private System.Windows.Forms.Button PingButton;
         private System.Windows.Forms.ComboBox serverList;
         private System.Windows.Forms.Button StartButton;
-        private System.Windows.Forms.Button СancelButton;
+        private System.Windows.Forms.Button cancelButton;
 
         private void InitializeComponent()
         {
             PingButton = new Button();
             serverList = new ComboBox();
             StartButton = new Button();
-            СancelButton = new Button();
+            cancelButton = new Button();
             SuspendLayout();
             // 
             // PingButton
@@ -317,26 +316,26 @@ namespace PwLauncher
             StartButton.UseVisualStyleBackColor = true;
             StartButton.Click += StartButton_Click;
             // 
-            // СancelButton
+            // cancelButton
             // 
-            СancelButton.Font = new Font("Tahoma", 14.25F, FontStyle.Regular, GraphicsUnit.Point, 204);
-            СancelButton.Location = new Point(224, 49);
-            СancelButton.Name = "СancelButton";
-            СancelButton.Size = new Size(100, 35);
-            СancelButton.TabIndex = 3;
-            СancelButton.Text = "Отмена";
-            СancelButton.UseVisualStyleBackColor = true;
-            СancelButton.Click += CancelButton_Click;
+            cancelButton.Font = new Font("Tahoma", 14.25F, FontStyle.Regular, GraphicsUnit.Point, 204);
+            cancelButton.Location = new Point(224, 49);
+            cancelButton.Name = "cancelButton";
+            cancelButton.Size = new Size(100, 35);
+            cancelButton.TabIndex = 3;
+            cancelButton.Text = "Отмена";
+            cancelButton.UseVisualStyleBackColor = true;
+            cancelButton.Click += CancelButton_Click;
             // 
             // ServerSelect
             // 
             AcceptButton = StartButton;
             AutoScaleDimensions = new SizeF(96F, 96F);
             AutoScaleMode = AutoScaleMode.Dpi;
-            CancelButton = СancelButton;
+            CancelButton = cancelButton;
             ClientSize = new Size(336, 96);
             ControlBox = false;
-            Controls.Add(СancelButton);
+            Controls.Add(cancelButton);
             Controls.Add(StartButton);
             Controls.Add(serverList);
             Controls.Add(PingButton);

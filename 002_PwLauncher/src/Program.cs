@@ -44,7 +44,7 @@ namespace PwLauncher
 
             // The splash runs its own message loop on a pool thread so Main can keep loading; it
             // ends when LoadServerConfiguration closes it.
-            Task t = Task.Run(() => Application.Run(startingScreen));
+            Task splashTask = Task.Run(() => Application.Run(startingScreen));
 
             _log.Info("Downloading server configuration");
             Task<ServerConfiguration> serverConfigurationTask = LoadServerConfiguration(startingScreen);
@@ -54,7 +54,7 @@ namespace PwLauncher
             _log.Info("Waiting until getting both launcher configurations");
             // Waits for the splash loop too, so the main window opens only after the splash has
             // closed.
-            Task.WaitAll(t, serverConfigurationTask, localConfigurationTask);
+            Task.WaitAll(splashTask, serverConfigurationTask, localConfigurationTask);
 
             _log.Info("Configurations got, opening main window");
 
@@ -83,10 +83,9 @@ namespace PwLauncher
                 }
                 catch (Exception ex)
                 {
-                    _log.Warn(ex, $"Exception when loading local configuration, default configuration will be applied");
+                    _log.Warn(ex, "Exception when loading local configuration, default configuration will be applied");
                     UiUtils.ShowWarningMessage("Обратите внимание", "Не удалось загрузить конфигурацию лаунчера, будет использоваться конфигурация по умолчанию");
-                    LauncherConfiguration defaultConfig = LocalConfigurationService.GetDefaultConfiguration();
-                    return defaultConfig;
+                    return LocalConfigurationService.GetDefaultConfiguration();
                 }
             });
         }

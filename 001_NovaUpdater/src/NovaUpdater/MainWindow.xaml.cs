@@ -18,7 +18,7 @@ namespace NovaUpdater {
             _log.Info(@"Starting launcher updater");
             try { 
                 InitializeComponent();
-                this.MouseDown += new System.Windows.Input.MouseButtonEventHandler(DragMoveWindow);
+                this.MouseDown += DragMoveWindow;
                 _launcherUpdater.DownloadProgress += LauncherUpdater_DownloadProgress;
             } catch(Exception e) {
                 _log.Error(@"Exception in main window class", e);

@@ -125,15 +125,15 @@ namespace NovaUpdater.Services {
         }
 
         internal void StartLauncher() {
-            var startInfo = new Process();
-            startInfo.StartInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            startInfo.StartInfo.FileName = LAUNCHER_FILE_PATH;
-            startInfo.StartInfo.Arguments += @" -byUpdater";
+            var launcherProcess = new Process();
+            launcherProcess.StartInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            launcherProcess.StartInfo.FileName = LAUNCHER_FILE_PATH;
+            launcherProcess.StartInfo.Arguments += @" -byUpdater";
             _log.Debug(@"Starting launcher process:");
-            _log.Debug(@"Working directory: " + startInfo.StartInfo.WorkingDirectory);
-            _log.Debug(@"File name:         " + startInfo.StartInfo.FileName);
-            _log.Debug(@"Arguments:         " + startInfo.StartInfo.Arguments);
-            startInfo.Start();
+            _log.Debug(@"Working directory: " + launcherProcess.StartInfo.WorkingDirectory);
+            _log.Debug(@"File name:         " + launcherProcess.StartInfo.FileName);
+            _log.Debug(@"Arguments:         " + launcherProcess.StartInfo.Arguments);
+            launcherProcess.Start();
         }
 
         private void DownloadLauncher() {
@@ -177,7 +177,7 @@ namespace NovaUpdater.Services {
                 var deserializedVersion = JsonConvert.DeserializeObject<Model.Version>(body);
                 return new Version(deserializedVersion.Value);
             } catch(NetworkException e) {
-                throw new PwLauncher.Exceptions.NetworkException(@"Exception when getting actual launcher version from server", e);
+                throw new NetworkException(@"Exception when getting actual launcher version from server", e);
             } catch(Exception e) {
                 throw new IncorrectResponseException(@"Server sent an incorrect answer", e);
             }

@@ -39,7 +39,7 @@ namespace PwLauncher.Services
                 List<Task<ServerConfiguration>> tasks = new List<Task<ServerConfiguration>>();
                 foreach (var url in updatesServers)
                 {
-                    Task<ServerConfiguration> t = Task.Run(() =>
+                    Task<ServerConfiguration> downloadRequest = Task.Run(() =>
                     {
                         try
                         {
@@ -62,7 +62,7 @@ namespace PwLauncher.Services
                         throw ex;
                     });
 
-                    tasks.Add(t);
+                    tasks.Add(downloadRequest);
                 }
 
                 while (tasks.Any())
